@@ -1,0 +1,8 @@
+namespace download
+{
+    public class SilentUpdateOptions
+    {
+        public int isilentUpdateflag { set; get; }
+        public SilentUpdateOptions() { }
+    }
+}
