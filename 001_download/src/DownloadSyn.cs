@@ -296,7 +296,7 @@ namespace download
         {
             try
             {
-                string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + "\\";
+                string fullBase = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(path);
                 return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
             }

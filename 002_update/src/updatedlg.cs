@@ -504,7 +504,7 @@ namespace update
         /// </summary>
         private static bool isInsideFolder(string baseFolder, string fullPath)
         {
-            string basePath = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\') + "\\";
+            string basePath = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return Path.GetFullPath(fullPath).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -869,7 +869,10 @@ namespace update
                     return;
                 }
 
-                this.Visible = true;
+                this.Invoke(new EventHandler(delegate
+                {
+                    this.Visible = true;
+                }));
 
                 isUserCancel = false;
                 dictKPFiles.Clear();
@@ -1048,13 +1051,13 @@ namespace update
             if (worker == null)
             {
                 worker = new System.ComponentModel.BackgroundWorker();
+                worker.DoWork += new DoWorkEventHandler(backGroundWork_doWork);
+                worker.ProgressChanged += new ProgressChangedEventHandler(backGroundWork_ProgressChanged);
+                worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backGroundWork_RunWorkComplete);
+                worker.WorkerReportsProgress = true;
+                worker.WorkerSupportsCancellation = true;
+                worker.RunWorkerAsync();
             }
-            worker.DoWork += new DoWorkEventHandler(backGroundWork_doWork);
-            worker.ProgressChanged += new ProgressChangedEventHandler(backGroundWork_ProgressChanged);
-            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backGroundWork_RunWorkComplete);
-            worker.WorkerReportsProgress = true;
-            worker.WorkerSupportsCancellation = true;
-            worker.RunWorkerAsync();
 
             string strXVer = str_qdcs;
             int ver = strXVer.IndexOf('~');
@@ -1123,8 +1126,8 @@ namespace update
 
         bool initThirdSoft()
         {
-            if (!Directory.Exists(rootKPPath + "\\UpdateFiles\\KP\\temp")) { return false; }
-            if (!File.Exists(rootKPPath + "\\UpdateFiles\\KP\\temp\\" + "UpdateDesc.xml")) { return false; }
+            if (!Directory.Exists(rootKPPath + "\\updatefiles\\KP\\temp")) { return false; }
+            if (!File.Exists(rootKPPath + "\\updatefiles\\KP\\temp\\" + "UpdateDesc.xml")) { return false; }
             if (dictThirdFiles.Count < 1) { return false; }
             else return true;
 
@@ -1139,7 +1142,7 @@ namespace update
             try
             {
 
-                string tempFile = rootKPPath + "\\UpdateFiles\\KP\\temp\\" + "UpdateDesc.xml";
+                string tempFile = rootKPPath + "\\updatefiles\\KP\\temp\\" + "UpdateDesc.xml";
                 if (!File.Exists(tempFile))
                 {
 
@@ -1163,8 +1166,8 @@ namespace update
                 {
                     foreach (XmlNode node in firstExecNode)
                     {
-                        string execName = rootKPPath + "\\UpdateFiles\\KP\\temp\\" + node.InnerText.Substring(node.InnerText.IndexOf('\\') + 1);
-                        if (!isInsideFolder(rootKPPath + "\\UpdateFiles\\KP\\temp", execName))
+                        string execName = rootKPPath + "\\updatefiles\\KP\\temp\\" + node.InnerText.Substring(node.InnerText.IndexOf('\\') + 1);
+                        if (!isInsideFolder(rootKPPath + "\\updatefiles\\KP\\temp", execName))
                         {
                             Log.LogError("updateThirdSoft skip path:" + node.InnerText);
                             continue;
@@ -1181,8 +1184,8 @@ namespace update
                     foreach (XmlNode node in lastExecNode)
                     {
 
-                        string execName = rootKPPath + "\\UpdateFiles\\KP\\temp\\" + node.InnerText.Substring(node.InnerText.IndexOf('\\') + 1);
-                        if (!isInsideFolder(rootKPPath + "\\UpdateFiles\\KP\\temp", execName))
+                        string execName = rootKPPath + "\\updatefiles\\KP\\temp\\" + node.InnerText.Substring(node.InnerText.IndexOf('\\') + 1);
+                        if (!isInsideFolder(rootKPPath + "\\updatefiles\\KP\\temp", execName))
                         {
                             Log.LogError("updateThirdSoft skip path:" + node.InnerText);
                             continue;
