@@ -83,7 +83,7 @@ namespace Tests
             }
         }
 
-        // Without a server the fetch fails and is retried every 5 s, so the window stays open.
+        // D5 to D7 start no server: each fetch fails and is retried every 5 s, so the window stays open.
         [Fact]
         public void D5_UpdateNotesShowBothVersionsBelowTheWindow()
         {
