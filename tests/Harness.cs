@@ -71,8 +71,7 @@ namespace Tests
         {
             foreach (var f in files)
                 folder.Write(Path.Combine(folder.Site, "upload", f.Item1 + "M", f.Item1 == "KP" ? KPVersion : DCVersion, f.Item2), f.Item3);
-            folder.Write(folder.File("updatefiles\\downloadfile.xml"), Encoding.UTF8.GetBytes(Listing(false)));
-            folder.Write(folder.File("updatefiles\\cf"), Encoding.UTF8.GetBytes("110101199001011234\n7\n3301\n"));
+            Leave(folder, false);
         }
 
         /// <summary>A complete download, as update.exe finds it.</summary>
@@ -80,7 +79,13 @@ namespace Tests
         {
             foreach (var f in files)
                 folder.Write(folder.File("updatefiles\\" + f.Item1 + "\\" + f.Item2), f.Item3);
-            folder.Write(folder.File("updatefiles\\downloadfile.xml"), Encoding.UTF8.GetBytes(Listing(true)));
+            Leave(folder, true);
+        }
+
+        /// <summary>The listing and cf in updatefiles.</summary>
+        void Leave(ProgramFolder folder, bool downloaded)
+        {
+            folder.Write(folder.File("updatefiles\\downloadfile.xml"), Encoding.UTF8.GetBytes(Listing(downloaded)));
             folder.Write(folder.File("updatefiles\\cf"), Encoding.UTF8.GetBytes("110101199001011234\n7\n3301\n"));
         }
     }
