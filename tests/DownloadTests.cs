@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -48,6 +49,11 @@ namespace Tests
                     Win.Wait(answer).Click();
                     ProgramFolder.Exits(download);
                     Assert.Equal(answer == "Yes", File.Exists(f.File("updatefiles\\KP\\app\\main.dll")));
+                    if (answer == "No")
+                    {
+                        Thread.Sleep(3000);
+                        Assert.Equal("", f.Started);
+                    }
                 }
             }
         }
@@ -83,7 +89,32 @@ namespace Tests
             }
         }
 
-        // D5 to D7 start no server: each fetch fails and is retried every 5 s, so the window stays open.
+        [Fact]
+        public void FileThatFailsItsMD5OrIsMissingIsGivenUpAndNothingIsHandedOn()
+        {
+            using (ProgramFolder f = new ProgramFolder("download.exe"))
+            {
+                f.Host("update.exe");
+                byte[] installed = File.ReadAllBytes(f.File("update.exe"));
+                new Package().Add("KP", "app\\update.exe", installed.Concat(new byte[] { 1 }).ToArray()).Add("DC", "driver.bin", Driver).Publish(f);
+                f.Write(Path.Combine(f.Site, "upload\\KPM\\3.1.0\\app\\update.exe"), installed.Concat(new byte[] { 2 }).ToArray());
+                File.Delete(Path.Combine(f.Site, "upload", "DCM", "2.2.0", "driver.bin"));
+                f.StartServer();
+                ProgramFolder.Exits(f.Start("download.exe"), 90);
+
+                Assert.Contains("文件下载失败：app\\update.exe", f.Log);
+                Assert.Contains("文件下载失败：driver.bin", f.Log);
+                Assert.False(File.Exists(f.File("updatefiles\\KP\\app\\update.exe")));
+                Assert.Equal(installed, File.ReadAllBytes(f.File("update.exe")));
+                XmlDocument listing = f.Listing();
+                Assert.Equal("1", listing.SelectSingleNode("KPRJ/DownloadStatus").InnerText);
+                Assert.Equal(new[] { "0", "0" }, listing.SelectNodes("//DownStatus").Cast<XmlNode>().Select(n => n.InnerText));
+                Thread.Sleep(3000);
+                Assert.Equal("", f.Started);
+            }
+        }
+
+        // D5 to D7 start no server: each fetch fails and is tried five times, 5 s apart, so the window stays open.
         [Fact]
         public void D5_UpdateNotesShowBothVersionsBelowTheWindow()
         {

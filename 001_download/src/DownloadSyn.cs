@@ -230,7 +230,7 @@ namespace download
             bool success = false;
             int count = 0;
 
-            while (!success)
+            while (!success && count < 5)
             {
                 try
                 {
@@ -243,19 +243,21 @@ namespace download
                     HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                     request.Timeout = 5 * 1000;
                     request.KeepAlive = false;
-                    Stream ns = (request.GetResponse() as HttpWebResponse).GetResponseStream();
-                    FileStream fs = new FileStream(localFile, FileMode.Create);
-
-                    byte[] buffer = new byte[1024];
-                    int size = ns.Read(buffer, 0, buffer.Length);
-                    while (size > 0)
+                    using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                    using (Stream ns = response.GetResponseStream())
+                    using (FileStream fs = new FileStream(localFile, FileMode.Create))
                     {
-                        fs.Write(buffer, 0, size);
-                        size = ns.Read(buffer, 0, size);
-                    }
+                        byte[] buffer = new byte[1024];
+                        int size = ns.Read(buffer, 0, buffer.Length);
+                        while (size > 0)
+                        {
+                            fs.Write(buffer, 0, size);
+                            size = ns.Read(buffer, 0, size);
+                        }
 
-                    fs.Close();
-                    ns.Close();
+                        fs.Close();
+                        ns.Close();
+                    }
 
                     //单个下载成功后停止连接
                     request.Abort();
@@ -273,7 +275,7 @@ namespace download
             }
 
 
-            return true;
+            return success;
         }
 
         /// <summary>
@@ -524,7 +526,12 @@ namespace download
                             }
                             else
                             {
-                                downloadFileHttp(tURL, localFileName);
+                                if (!downloadFileHttp(tURL, localFileName) || !upUtil.compareFileMD5(localFileName, fileMD5))
+                                {
+                                    File.Delete(localFileName);
+                                    Log.LogError("文件下载失败：" + pFileName);
+                                    continue;
+                                }
                                 //文件名下载成功后，更改下载信息文件中该文件的下载状态
                                 changeDownloadStatus("KP", pFileName, "2");
                                 changeStatus(UpdateBean.DownloadSuccess);
@@ -588,12 +595,17 @@ namespace download
                                 {
                                     changeDownloadStatus("DC", pFileName, "2");
                                     alreadyDownloadFilesCount++;
-                                    worker.ReportProgress(alreadyDownloadFilesCount);
+                                    changeProgressBarPercent(alreadyDownloadFilesCount, totalFilesCountToDownload);
                                     changeStatus(UpdateBean.DownloadSuccess);
                                 }
                                 else
                                 {
-                                    downloadFileHttp(tURL, localFileName);
+                                    if (!downloadFileHttp(tURL, localFileName) || !upUtil.compareFileMD5(localFileName, fileMD5))
+                                    {
+                                        File.Delete(localFileName);
+                                        Log.LogError("文件下载失败：" + pFileName);
+                                        continue;
+                                    }
                                     //文件名下载成功后，更改下载信息文件中该文件的下载状态
                                     changeDownloadStatus("DC", pFileName, "2");
                                     changeStatus(UpdateBean.DownloadSuccess);
@@ -759,7 +771,7 @@ namespace download
         /// <param name="e"></param>
         private void DownloadSyn_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (alreadyDownloadFilesCount == totalFilesCountToDownload)
+            if (worker != null && alreadyDownloadFilesCount == totalFilesCountToDownload)
             {
                 isDownloadCompleted = true;
                 SendStatus sendStatus = new SendStatus();
@@ -1396,7 +1408,7 @@ namespace download
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 

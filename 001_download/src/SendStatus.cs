@@ -157,18 +157,22 @@ namespace download
                 httpReq.ContentType = "text/plain";
                 httpReq.ContentLength = datab.Length;
                 httpReq.Headers.Add("KPLX", "KPM");
-                Stream newStream = httpReq.GetRequestStream();
-                newStream.Write(datab, 0, datab.Length);
-                newStream.Flush();
-                newStream.Close();
+                using (Stream newStream = httpReq.GetRequestStream())
+                {
+                    newStream.Write(datab, 0, datab.Length);
+                    newStream.Flush();
+                    newStream.Close();
+                }
 
-                HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse();
+                string read;
+                using (HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse())
+                using (StreamReader sr = new StreamReader(httpRes.GetResponseStream()))
+                {
+                    read = sr.ReadToEnd();
 
-                StreamReader sr = new StreamReader(httpRes.GetResponseStream());
-                string read = sr.ReadToEnd();
-
-                sr.Close();
-                httpRes.Close();
+                    sr.Close();
+                    httpRes.Close();
+                }
 
                 if (httpReq != null)
                 {

@@ -34,8 +34,9 @@ namespace update
 
 
         /// <summary>
-        /// Copies the bundled driver tree into the system folder. Registry values are written and
-        /// the service is installed only when the service executable exists after the copy.
+        /// Deletes the service, then copies the bundled driver tree into the system folder. Registry
+        /// values are written and the service is installed only when the service executable exists
+        /// after the copy.
         /// </summary>
         private static void ReInstallDrivers(string mainHome)
         {
@@ -51,6 +52,8 @@ namespace update
                 path = Environment.SystemDirectory;
             }
 
+            //删除服务
+            RunCmd(string.Format("sc delete ServiceIoApi"));
             // Files with the same name are overwritten. Files that exist only in the target are
             // left in place.
             CopyFolder(Path.Combine(mainHome, "Automation\\drivers"), path);
@@ -107,6 +110,7 @@ namespace update
             }
 
             key.SetValue("DLLName", "WTcsprel.dll");
+            key.Close();
 
 
             WriteDvrRegister("Image Path", "%SystemRoot%\\System32\\WT_csp.dll", RegistryValueKind.String);
@@ -123,7 +127,7 @@ namespace update
             WriteDvrRegister("Signature", bytes, RegistryValueKind.Binary);
             WriteDvrRegister("Type", 1, RegistryValueKind.DWord);
             key = lm.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-
+            key.Close();
         }
 
         /// <summary>
@@ -142,6 +146,7 @@ namespace update
             }
 
             key.SetValue(name, tovalue, vKind);
+            key.Close();
 
         }
 
@@ -194,8 +199,8 @@ namespace update
 
         /// <summary>
         /// Order matters: helper processes are killed, the service is stopped and given one second
-        /// to exit, then deleted. Any service process still running is killed last, before any file
-        /// is copied.
+        /// to exit. Any service process still running is killed last, before any file is compared
+        /// or copied.
         /// </summary>
         private static void StopDrivers()
         {
@@ -240,8 +245,6 @@ namespace update
             RunCmd(string.Format("sc stop ServiceIoApi"));
 
             System.Threading.Thread.Sleep(1000);
-            //删除服务
-            RunCmd(string.Format("sc delete ServiceIoApi"));
             //运行时的exe
             processes = Process.GetProcessesByName("ServiceIoApi.exe");
 
@@ -373,11 +376,10 @@ namespace update
 
             using (HashAlgorithm hashAlgorithm = HashAlgorithm.Create())
             {
-                // The FileStream(path, mode) overload opens the file read-write, so a file held
-                // open by another process makes this throw.
-                using (FileStream stream = new FileStream(filePath1, FileMode.Open))
+                // Both files are opened read-only, so a loaded or read-only driver file can be compared.
+                using (FileStream stream = File.OpenRead(filePath1))
                 {
-                    using (FileStream stream2 = new FileStream(filePath2, FileMode.Open))
+                    using (FileStream stream2 = File.OpenRead(filePath2))
                     {
 
                         byte[] result = hashAlgorithm.ComputeHash(stream);

@@ -166,16 +166,20 @@ namespace update
                 webReq.ContentType = "text/plain";
                 webReq.ContentLength = sendByte.Length;
                 webReq.Headers.Add("KPLX", "KPM");
-                Stream myStream = webReq.GetRequestStream();
-                myStream.Write(sendByte, 0, sendByte.Length);
-                myStream.Flush();
-                myStream.Close();
-                HttpWebResponse result = (HttpWebResponse)webReq.GetResponse();
-
-                StreamReader sr = new StreamReader(result.GetResponseStream());
-                string resultString = sr.ReadToEnd();
-                sr.Close();
-                result.Close();
+                using (Stream myStream = webReq.GetRequestStream())
+                {
+                    myStream.Write(sendByte, 0, sendByte.Length);
+                    myStream.Flush();
+                    myStream.Close();
+                }
+                string resultString;
+                using (HttpWebResponse result = (HttpWebResponse)webReq.GetResponse())
+                using (StreamReader sr = new StreamReader(result.GetResponseStream()))
+                {
+                    resultString = sr.ReadToEnd();
+                    sr.Close();
+                    result.Close();
+                }
 
                 if (webReq != null)
                     webReq.Abort();

@@ -749,27 +749,29 @@ namespace update
 
             try
             {
-                Process pro = new Process();
-                pro.StartInfo.FileName = fileFullName;
-
-                pro.StartInfo.CreateNoWindow = true;
-                pro.StartInfo.ErrorDialog = false;
-
-                pro.StartInfo.RedirectStandardError = false;
-                pro.StartInfo.RedirectStandardOutput = false;
-                pro.StartInfo.RedirectStandardInput = false;
-                pro.Start();
-                if (waitForExit)
+                using (Process pro = new Process())
                 {
-                    pro.WaitForExit();
-                    if (pro.ExitCode != 0) dcUpScuess = false;
-                    Log.LogDebug("runProcess   exitcode:" + pro.ExitCode);
+                    pro.StartInfo.FileName = fileFullName;
+
+                    pro.StartInfo.CreateNoWindow = true;
+                    pro.StartInfo.ErrorDialog = false;
+
+                    pro.StartInfo.RedirectStandardError = false;
+                    pro.StartInfo.RedirectStandardOutput = false;
+                    pro.StartInfo.RedirectStandardInput = false;
+                    pro.Start();
+                    if (waitForExit)
+                    {
+                        pro.WaitForExit();
+                        if (pro.ExitCode != 0) dcUpScuess = false;
+                        Log.LogDebug("runProcess   exitcode:" + pro.ExitCode);
+                    }
                 }
 
             }
             catch (Exception ex)
             {
-
+                if (waitForExit) dcUpScuess = false;
                 Log.LogError("runProcess  error:" + ex.ToString());
             }
 
