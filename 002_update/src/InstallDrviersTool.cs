@@ -165,6 +165,7 @@ namespace update
             RegistryKey key = lm.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
             key.SetValue(name, tovalue);
+            key.Close();
         }
 
         /// <summary>
