@@ -43,13 +43,12 @@ namespace download
             str_qdcs = args[0];
             Log.LogDebug("download启动参数"+str_qdcs);
 
-            int res = str_qdcs.IndexOf('~');
-            if (res > 0)
+            int tildeIndex = str_qdcs.IndexOf('~');
+            if (tildeIndex > 0)
             {
-                string ress = str_qdcs.Remove(0, res + 1);
-                int resss = 0;
-                resss = ress.IndexOf(":");
-                if (resss > 0 && ress.Substring(resss + 1, 1) == "1")
+                string afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
+                int colonIndex = afterTilde.IndexOf(":");
+                if (colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1")
                 {
                     setFormVisible(false);
                 }

@@ -14,12 +14,12 @@ namespace update
         public VerDesc(bool dcUpScuess, string str_qdcs)
         {
             this.dcUpScuess = dcUpScuess;
-            int ver = str_qdcs.IndexOf('~');
-            if (ver > 0)
+            int tildeIndex = str_qdcs.IndexOf('~');
+            if (tildeIndex > 0)
             {
-                string tkljbbstr = str_qdcs.Remove(0, ver + 1);
-                int indexverisy = tkljbbstr.IndexOf(":");
-                isSilent = indexverisy > 0 && tkljbbstr.Substring(indexverisy + 1, 1) == "1";
+                string afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
+                int colonIndex = afterTilde.IndexOf(":");
+                isSilent = colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1";
             }
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Shown += delegate

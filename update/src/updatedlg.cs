@@ -1061,20 +1061,18 @@ namespace update
                 worker.RunWorkerAsync();
             }
 
-            string strXVer = str_qdcs;
-            int ver = strXVer.IndexOf('~');
-            string tkljbbstr = string.Empty;
+            int tildeIndex = str_qdcs.IndexOf('~');
+            string afterTilde = string.Empty;
 
-            if (ver > 0)
+            if (tildeIndex > 0)
             {
-                tkljbbstr = strXVer.Remove(0, ver+1);
-                int indexverisy = 0;
-             indexverisy = tkljbbstr.IndexOf(":");
-             if (indexverisy > 0 && tkljbbstr.Substring(indexverisy + 1, 1) == "1")
-             {
-                 this.ShowInTaskbar = false;
-                 this.Opacity = 0;
-             }
+                afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
+                int colonIndex = afterTilde.IndexOf(":");
+                if (colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1")
+                {
+                    this.ShowInTaskbar = false;
+                    this.Opacity = 0;
+                }
              
             }
          
