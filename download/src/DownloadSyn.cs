@@ -122,7 +122,7 @@ namespace download
             this.upUtil.initFolder();
         }
 
-        private void drawString(int CurrentValue, int maxValue)
+        private void drawProgressBar(int CurrentValue, int maxValue)
         {
             progressBar1.Maximum = maxValue;
             progressBar1.Value = CurrentValue;
@@ -170,7 +170,7 @@ namespace download
             }));
             progressBar1.Invoke((EventHandler)(delegate
             {
-                drawString(CurrentValue, maxValue);
+                drawProgressBar(CurrentValue, maxValue);
             }));
         }
 
@@ -1072,8 +1072,8 @@ namespace download
                             eKPRJ.AppendChild(downIP);
                             break;
                         case "KP":
-                            XmlElement downX = downInfoDoc.CreateElement("KP");
-                            eKPRJ.AppendChild(downX);
+                            XmlElement downKP = downInfoDoc.CreateElement("KP");
+                            eKPRJ.AppendChild(downKP);
                             //公用节点
                             if (doc.SelectSingleNode("KPRJ/KP/UpdateType") != null && doc.SelectSingleNode("KPRJ/KP/Version") != null)
                             {
@@ -1085,40 +1085,40 @@ namespace download
                                         case "UpdateType":
                                             XmlElement downKPUpdateType = downInfoDoc.CreateElement("UpdateType");
                                             downKPUpdateType.InnerText = xNode.InnerText;
-                                            downX.AppendChild(downKPUpdateType);
+                                            downKP.AppendChild(downKPUpdateType);
                                             break;
                                         case "Version":
                                             XmlElement downKPVersion = downInfoDoc.CreateElement("Version");
                                             downKPVersion.InnerText = xNode.InnerText;
-                                            downX.AppendChild(downKPVersion);
+                                            downKP.AppendChild(downKPVersion);
                                             break;
                                         //版本描述节点
                                         case "VerDesc":
                                             XmlElement downKPVerDesc = downInfoDoc.CreateElement("VerDesc");
                                             downKPVerDesc.InnerText = xNode.InnerText;
-                                            downX.AppendChild(downKPVerDesc);
+                                            downKP.AppendChild(downKPVerDesc);
                                             break;
                                         case "FileList":
-                                            XmlElement Xlist = downInfoDoc.CreateElement("FileList");
-                                            downX.AppendChild(Xlist);
-                                            foreach (XmlNode X3Node in xNode.ChildNodes)
+                                            XmlElement downFileList = downInfoDoc.CreateElement("FileList");
+                                            downKP.AppendChild(downFileList);
+                                            foreach (XmlNode fileNode in xNode.ChildNodes)
                                             {
                                                 string fileName = "";
                                                 string pPath = "";
                                                 string crcValue = "";
-                                                foreach (XmlNode X4Node in X3Node.ChildNodes)
+                                                foreach (XmlNode chFileNode in fileNode.ChildNodes)
                                                 {
-                                                    name = X4Node.Name;
+                                                    name = chFileNode.Name;
                                                     switch (name)
                                                     {
                                                         case "FileName":
-                                                            fileName = X4Node.InnerText;
+                                                            fileName = chFileNode.InnerText;
                                                             break;
                                                         case "RelativePath":
-                                                            pPath = X4Node.InnerText;
+                                                            pPath = chFileNode.InnerText;
                                                             break;
                                                         case "CRCValue":
-                                                            crcValue = X4Node.InnerText;
+                                                            crcValue = chFileNode.InnerText;
                                                             break;
                                                     }
                                                 }
@@ -1129,7 +1129,7 @@ namespace download
                                                     {
 
                                                         XmlElement downFileInfo = downInfoDoc.CreateElement("SoftFileInfo");
-                                                        Xlist.AppendChild(downFileInfo);
+                                                        downFileList.AppendChild(downFileInfo);
 
                                                         XmlElement fnXmlElement = downInfoDoc.CreateElement("FileName");
                                                         fnXmlElement.InnerText = fileName;
@@ -1159,8 +1159,8 @@ namespace download
                             }
                             break;
                         case "ZSJC":
-                            XmlElement downy = downInfoDoc.CreateElement("ZSJC");
-                            eKPRJ.AppendChild(downy);
+                            XmlElement downZSJC = downInfoDoc.CreateElement("ZSJC");
+                            eKPRJ.AppendChild(downZSJC);
                             if (doc.SelectSingleNode("KPRJ/ZSJC/Version") != null)
                             {
                                 foreach (XmlNode xNode in node.ChildNodes)
@@ -1171,34 +1171,34 @@ namespace download
                                         case "Version":
                                             XmlElement zsjcVersion = downInfoDoc.CreateElement("Version");
                                             zsjcVersion.InnerText = xNode.InnerText;
-                                            downy.AppendChild(zsjcVersion);
+                                            downZSJC.AppendChild(zsjcVersion);
                                             break;
                                         case "VerDesc":
                                             XmlElement zsjcVerDesc = downInfoDoc.CreateElement("VerDesc");
                                             zsjcVerDesc.InnerText = xNode.InnerText;
-                                            downy.AppendChild(zsjcVerDesc);
+                                            downZSJC.AppendChild(zsjcVerDesc);
                                             break;
                                         case "FileList":
-                                            XmlElement Xlist = downInfoDoc.CreateElement("FileList");
-                                            downy.AppendChild(Xlist);
-                                            foreach (XmlNode X3Node in xNode.ChildNodes)
+                                            XmlElement downFileList = downInfoDoc.CreateElement("FileList");
+                                            downZSJC.AppendChild(downFileList);
+                                            foreach (XmlNode fileNode in xNode.ChildNodes)
                                             {
                                                 string fileName = "";
                                                 string pPath = "";
                                                 string crcValue = "";
-                                                foreach (XmlNode X4Node in X3Node.ChildNodes)
+                                                foreach (XmlNode chFileNode in fileNode.ChildNodes)
                                                 {
-                                                    name = X4Node.Name;
+                                                    name = chFileNode.Name;
                                                     switch (name)
                                                     {
                                                         case "FileName":
-                                                            fileName = X4Node.InnerText;
+                                                            fileName = chFileNode.InnerText;
                                                             break;
                                                         case "RelativePath":
-                                                            pPath = X4Node.InnerText;
+                                                            pPath = chFileNode.InnerText;
                                                             break;
                                                         case "CRCValue":
-                                                            crcValue = X4Node.InnerText;
+                                                            crcValue = chFileNode.InnerText;
                                                             break;
                                                     }
                                                 }
@@ -1210,7 +1210,7 @@ namespace download
                                                     {
 
                                                         XmlElement downFileInfo = downInfoDoc.CreateElement("SoftFileInfo");
-                                                        Xlist.AppendChild(downFileInfo);
+                                                        downFileList.AppendChild(downFileInfo);
 
                                                         XmlElement fnXmlElement = downInfoDoc.CreateElement("FileName");
                                                         fnXmlElement.InnerText = fileName;
@@ -1240,8 +1240,8 @@ namespace download
                             }
                             break;
                         case "DC":
-                            XmlElement downz = downInfoDoc.CreateElement("DC");
-                            eKPRJ.AppendChild(downz);
+                            XmlElement downDC = downInfoDoc.CreateElement("DC");
+                            eKPRJ.AppendChild(downDC);
                             if (doc.SelectSingleNode("KPRJ/DC/Version") != null)
                             {
                                 foreach (XmlNode xNode in node.ChildNodes)
@@ -1252,36 +1252,36 @@ namespace download
                                         case "Version":
                                             XmlElement dcVer = downInfoDoc.CreateElement("Version");
                                             dcVer.InnerText = xNode.InnerText;
-                                            downz.AppendChild(dcVer);
+                                            downDC.AppendChild(dcVer);
                                             break;
                                         //版本描述节点
                                         case "VerDesc":
                                             XmlElement dcVerDesc = downInfoDoc.CreateElement("VerDesc");
                                             dcVerDesc.InnerText = xNode.InnerText;
-                                            downz.AppendChild(dcVerDesc);
+                                            downDC.AppendChild(dcVerDesc);
                                             break;
                                         case "FileList":
-                                            XmlElement Xlist = downInfoDoc.CreateElement("FileList");
-                                            downz.AppendChild(Xlist);
-                                            foreach (XmlNode X3Node in xNode.ChildNodes)
+                                            XmlElement downFileList = downInfoDoc.CreateElement("FileList");
+                                            downDC.AppendChild(downFileList);
+                                            foreach (XmlNode fileNode in xNode.ChildNodes)
                                             {
                                                 bool addFile = true;
                                                 string fileName = "";
                                                 string pPath = "";
                                                 string crcValue = "";
-                                                foreach (XmlNode X4Node in X3Node.ChildNodes)
+                                                foreach (XmlNode chFileNode in fileNode.ChildNodes)
                                                 {
-                                                    name = X4Node.Name;
+                                                    name = chFileNode.Name;
                                                     switch (name)
                                                     {
                                                         case "FileName":
-                                                            fileName = X4Node.InnerText;
+                                                            fileName = chFileNode.InnerText;
                                                             break;
                                                         case "RelativePath":
-                                                            pPath = X4Node.InnerText;
+                                                            pPath = chFileNode.InnerText;
                                                             break;
                                                         case "CRCValue":
-                                                            crcValue = X4Node.InnerText;
+                                                            crcValue = chFileNode.InnerText;
                                                             break;
                                                     }
                                                 }
@@ -1292,7 +1292,7 @@ namespace download
                                                     if (addFile)
                                                     {
                                                         XmlElement downFileInfo = downInfoDoc.CreateElement("SoftFileInfo");
-                                                        Xlist.AppendChild(downFileInfo);
+                                                        downFileList.AppendChild(downFileInfo);
 
                                                         XmlElement fnXmlElement = downInfoDoc.CreateElement("FileName");
                                                         fnXmlElement.InnerText = fileName;
