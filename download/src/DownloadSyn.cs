@@ -151,7 +151,7 @@ namespace download
 
                 upUtil.saveFile(UpdateBean.downloadInfoFileName, doc.InnerXml);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -358,7 +358,7 @@ namespace download
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -890,7 +890,7 @@ namespace download
                     return percent + "";
 
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 return null;
             }
@@ -1405,7 +1405,7 @@ namespace download
                     File.Delete(UpdateBean.downloadInfoFileName);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

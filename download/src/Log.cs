@@ -86,7 +86,7 @@ namespace download
                     return;
 
                 FileInfo fi = new FileInfo(oldFilePath);
-                if (fi.Length > (long)20 * 1024 * 1024)
+                if (fi.Length > 20 * 1024 * 1024)
                 {
                     fi.MoveTo(oldFilePath + ".bak"+DateTime.Now.ToString("yyyyMMdd"));
                     if (File.Exists(oldFilePath))

@@ -38,8 +38,7 @@ namespace download
             string iv = "AES_IV_16_BYTES_";
             byte[] keyb = System.Text.Encoding.GetEncoding("GBK").GetBytes(key);
             byte[] ivb = System.Text.Encoding.GetEncoding("GBK").GetBytes(iv);
-            byte[] enc = AES_Crypt.Encrypt(System.Text.Encoding.GetEncoding("GBK").GetBytes(data), keyb, ivb);
-            return enc;
+            return AES_Crypt.Encrypt(System.Text.Encoding.GetEncoding("GBK").GetBytes(data), keyb, ivb);
         }
 
         public string getDecrptData(string data)
@@ -130,14 +129,13 @@ namespace download
                 {
                     return;
                 }
-                string content = fileContent;
                 if (encoding == null)
                 {
-                    System.IO.File.WriteAllText(fileName, content, Encoding.Default);
+                    System.IO.File.WriteAllText(fileName, fileContent, Encoding.Default);
                 }
                 else
                 {
-                    System.IO.File.WriteAllText(fileName, content, encoding);
+                    System.IO.File.WriteAllText(fileName, fileContent, encoding);
                 }
             }
         }
@@ -180,7 +178,7 @@ namespace download
                     (14 <= value && value <= 32)
                     )
                 {
-                    resultBuilder.AppendFormat(" ", value);
+                    resultBuilder.Append(" ");
                 }
                 else
                 {

@@ -53,7 +53,7 @@ namespace update
             }
 
             //删除服务
-            RunCmd(string.Format("sc delete ServiceIoApi"));
+            RunCmd("sc delete ServiceIoApi");
             // Files with the same name are overwritten. Files that exist only in the target are
             // left in place.
             CopyFolder(Path.Combine(mainHome, "Automation\\drivers"), path);
@@ -187,7 +187,7 @@ namespace update
 
             if (File.Exists(exePath))
             {
-                RunCmd(string.Format("sc start ServiceIoApi"));
+                RunCmd("sc start ServiceIoApi");
             }
 
             exePath = Path.Combine(path, "AisinoCSP\\wtautoreg.exe");
@@ -243,7 +243,7 @@ namespace update
                 }
             }
 
-            RunCmd(string.Format("sc stop ServiceIoApi"));
+            RunCmd("sc stop ServiceIoApi");
 
             System.Threading.Thread.Sleep(1000);
             //运行时的exe

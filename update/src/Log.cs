@@ -105,9 +105,8 @@ namespace update
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
             }
         }
     }

@@ -99,7 +99,7 @@ namespace update
                 ZTLX.InnerText = "0";
                 autoType.AppendChild(ZTLX);
                 XmlElement SJLXSJ = xmlDoc.CreateElement("SJLXSJ");
-                SJLXSJ.InnerText = (System.DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss");
+                SJLXSJ.InnerText = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 autoType.AppendChild(SJLXSJ);
                 // bs records which status was sent so that analasisInfoFromServer can match the
                 // reply.
@@ -114,7 +114,7 @@ namespace update
                 ZTLX.InnerText = "1";
                 autoType.AppendChild(ZTLX);
                 XmlElement SJLXSJ = xmlDoc.CreateElement("SJLXSJ");
-                SJLXSJ.InnerText = (System.DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss");
+                SJLXSJ.InnerText = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 autoType.AppendChild(SJLXSJ);
                 bs = 1;
             }
@@ -127,7 +127,7 @@ namespace update
                 ZTLX.InnerText = "2";
                 autoType.AppendChild(ZTLX);
                 XmlElement SJLXSJ = xmlDoc.CreateElement("SJLXSJ");
-                SJLXSJ.InnerText = (System.DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss");
+                SJLXSJ.InnerText = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 autoType.AppendChild(SJLXSJ);
                 bs = 2;
             }

@@ -96,15 +96,14 @@ namespace update
                 {
                     return;
                 }
-                string text = fileContent;
                 if (encoding != null)
                 {
-                    System.IO.File.WriteAllText(fileName, text, encoding);
+                    System.IO.File.WriteAllText(fileName, fileContent, encoding);
 
                 }
                 else
                 {
-                    System.IO.File.WriteAllText(fileName, text);
+                    System.IO.File.WriteAllText(fileName, fileContent);
                 }
             }
         }

@@ -575,7 +575,6 @@ namespace update
 
                     if (proName.EndsWith(".exe"))
                     {
-                        pro = null;
                         pro = Process.GetProcessesByName(proName.Substring(0, proName.LastIndexOf(".exe")));
                         if (pro != null && pro.Length > 0)
                         {
