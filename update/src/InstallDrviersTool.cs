@@ -116,12 +116,12 @@ namespace update
             WriteDvrRegister("Image Path", "%SystemRoot%\\System32\\WT_csp.dll", RegistryValueKind.String);
             // Space-separated hex pairs are parsed one by one. Every token must be a valid hex
             // byte or Convert.ToByte throws.
-            string s = "54 5B 17 90 BE 28 04 C7 A9 8E 41 B6 60 CC DD 48 9A 94 BD F1 70 38 D2 C5 4C 83 7B 0C F0 6E 47 F4 DE 80 84 35 92 68 BD 1B B2 19 7B E4 48 83 C0 72 5F 37 D7 2D 49 58 D1 CB FF 7F C5 F1 87 82 71 12 07 14 7C EB 9C A8 11 05 66 63 96 39 30 D3 65 1E 28 03 D8 8F F0 FB A3 6C 1F A3 B9 8D 7C E5 22 E2 99 12 47 B9 46 5F 66 A6 1A E4 0D 93 FC D0 02 EB F5 D8 75 D8 DC 9A 58 DD 11 AF F3 F9 B6 1B FC 12 00 00 00 00 00 00 00 00";
-            string[] sb = s.Split(' ');
-            byte[] bytes = new byte[sb.Length];
+            string signatureHex = "54 5B 17 90 BE 28 04 C7 A9 8E 41 B6 60 CC DD 48 9A 94 BD F1 70 38 D2 C5 4C 83 7B 0C F0 6E 47 F4 DE 80 84 35 92 68 BD 1B B2 19 7B E4 48 83 C0 72 5F 37 D7 2D 49 58 D1 CB FF 7F C5 F1 87 82 71 12 07 14 7C EB 9C A8 11 05 66 63 96 39 30 D3 65 1E 28 03 D8 8F F0 FB A3 6C 1F A3 B9 8D 7C E5 22 E2 99 12 47 B9 46 5F 66 A6 1A E4 0D 93 FC D0 02 EB F5 D8 75 D8 DC 9A 58 DD 11 AF F3 F9 B6 1B FC 12 00 00 00 00 00 00 00 00";
+            string[] hexPairs = signatureHex.Split(' ');
+            byte[] bytes = new byte[hexPairs.Length];
             for (int i = 0; i < bytes.Length; i++)
             {
-                bytes[i] = Convert.ToByte(sb[i], 16);
+                bytes[i] = Convert.ToByte(hexPairs[i], 16);
             }
 
             WriteDvrRegister("Signature", bytes, RegistryValueKind.Binary);
