@@ -14,7 +14,7 @@ namespace Tests
         static readonly byte[] Driver = { 0, 1, 2, 254, 255 };
 
         [Fact]
-        public void D1_ForcedDownloadFetchesEveryFileAndMarksTheListing()
+        public void ForcedDownloadFetchesEveryFileAndMarksTheListing()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D2_AskedDownloadFetchesOnlyAfterYes()
+        public void AskedDownloadFetchesOnlyAfterYes()
         {
             foreach (string answer in new[] { "No", "Yes" })
             {
@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D3_BeginDownloadIsReportedWithTheMachineAndTheVersions()
+        public void BeginDownloadIsReportedWithTheMachineAndTheVersions()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D4_UpdateExeOfThePackageIsPutBesideAndStartedWithTheArgument()
+        public void UpdateExeOfThePackageIsPutBesideAndStartedWithTheArgument()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
@@ -114,9 +114,9 @@ namespace Tests
             }
         }
 
-        // D5 to D7 start no server: each fetch fails and is tried five times, 5 s apart, so the window stays open.
+        // The three tests below start no server: each fetch fails and is tried five times, 5 s apart, so the window stays open.
         [Fact]
-        public void D5_UpdateNotesShowBothVersionsBelowTheWindow()
+        public void UpdateNotesShowBothVersionsBelowTheWindow()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D6_DetailsButtonShrinksTheWindowAndRestoresIt()
+        public void DetailsButtonShrinksTheWindowAndRestoresIt()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
@@ -149,7 +149,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D7_SilentArgumentPutsTheWindowOffScreen()
+        public void SilentArgumentPutsTheWindowOffScreen()
         {
             using (ProgramFolder f = new ProgramFolder("download.exe"))
             {
