@@ -402,12 +402,12 @@ namespace update
                     return;
                 }
 
-                foreach (XmlNode node2 in xnFileList.ChildNodes)
+                foreach (XmlNode softNode in xnFileList.ChildNodes)
                 {
 
                     string curFileName = "";
                     XmlNode xnDownStatus = null;
-                    foreach (XmlNode fileNode in node2.ChildNodes)
+                    foreach (XmlNode fileNode in softNode.ChildNodes)
                     {
 
                         switch (fileNode.Name)
