@@ -85,6 +85,21 @@ namespace update
         }
 
         /// <summary>
+        /// 启动参数形如“…~…:1”时为静默升级
+        /// </summary>
+        public static bool isSilentArgument(string str_qdcs)
+        {
+            int tildeIndex = str_qdcs.IndexOf('~');
+            if (tildeIndex > 0)
+            {
+                string afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
+                int colonIndex = afterTilde.IndexOf(":");
+                return colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1";
+            }
+            return false;
+        }
+
+        /// <summary>
         /// 保存文件。
         /// 处理异常交给上层。
         /// </summary>

@@ -14,13 +14,7 @@ namespace update
         public VerDesc(bool dcUpScuess, string str_qdcs)
         {
             this.dcUpScuess = dcUpScuess;
-            int tildeIndex = str_qdcs.IndexOf('~');
-            if (tildeIndex > 0)
-            {
-                string afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
-                int colonIndex = afterTilde.IndexOf(":");
-                isSilent = colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1";
-            }
+            isSilent = UpdateUtil.isSilentArgument(str_qdcs);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Shown += delegate
             {

@@ -1060,19 +1060,10 @@ namespace update
                 worker.RunWorkerAsync();
             }
 
-            int tildeIndex = str_qdcs.IndexOf('~');
-            string afterTilde = string.Empty;
-
-            if (tildeIndex > 0)
+            if (UpdateUtil.isSilentArgument(str_qdcs))
             {
-                afterTilde = str_qdcs.Remove(0, tildeIndex + 1);
-                int colonIndex = afterTilde.IndexOf(":");
-                if (colonIndex > 0 && afterTilde.Substring(colonIndex + 1, 1) == "1")
-                {
-                    this.ShowInTaskbar = false;
-                    this.Opacity = 0;
-                }
-             
+                this.ShowInTaskbar = false;
+                this.Opacity = 0;
             }
          
 
